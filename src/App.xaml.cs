@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TouchScreenProfiles
+{
+    public partial class App : Application
+    {
+    }
+}
