@@ -682,7 +682,7 @@ namespace TouchScreenProfiles
         {
              if (bringAppToForeground())
              {
-               this.Close();
+               Environment.Exit(0);
              }
 
             InitializeComponent();
@@ -708,6 +708,9 @@ namespace TouchScreenProfiles
                 
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName)) 
                 {
+                    if (stream == null)
+                        return null;
+
                     byte[] assemblyData = new byte[stream.Length];
                     stream.Read(assemblyData, 0, assemblyData.Length);
                     return Assembly.Load(assemblyData);
@@ -750,6 +753,7 @@ namespace TouchScreenProfiles
             g_msgBuffer = new byte[6];
             g_T6MsgStatus = new byte[t38Size];
             IntPtr pImmersiveUserColorSetName = Marshal.StringToHGlobalUni(ImmersiveColors.ImmersiveStartSelectionBackground.ToString());
+            Marshal.FreeHGlobal(pImmersiveUserColorSetName);
 
             g_noTouchCtrl = Properties.Resources.StringNoTouchCtrl;
             g_targetExeMissing = Properties.Resources.StringTargetExeMissing;
@@ -788,6 +792,7 @@ namespace TouchScreenProfiles
                        MessageBox.Show("Command Line Parameter Problems!", g_msgCaption, MessageBoxButton.OK);
 
                    this.Close();
+                   return;
                 }
             }
             else
@@ -853,7 +858,10 @@ namespace TouchScreenProfiles
                 bool noPreviousVer = false;
 
                 // Get Version
-                result = await GetVersion();
+                if (success)
+                {
+                    result = await GetVersion();
+                }
                 if (result == processSuccess)
                 {
                     result = CheckForProfiles();
@@ -1620,7 +1628,7 @@ namespace TouchScreenProfiles
       {
         if(Process.GetProcessesByName("Touchscreen Profiles").Any())
         {
-           Process ourProcess = Process.GetProcessesByName("Touchscreen Profiles").First();
+           Process ourProcess = Process.GetProcessesByName("Touchscreen Profiles").OrderBy(p => p.Id == Process.GetCurrentProcess().Id).First();
            if (ourProcess != null)
            {
                 uint ext = 0;
@@ -2001,6 +2009,7 @@ namespace TouchScreenProfiles
             {
                 MessageBox.Show(g_failedToFindProfiles, g_msgCaption, MessageBoxButton.OK);
                 this.Close();
+                return;
             }
 
             bool success = await UpdateProfile();
@@ -2019,6 +2028,7 @@ namespace TouchScreenProfiles
                 MessageBox.Show(g_failedToFindProfiles, g_msgCaption, MessageBoxButton.OK);
                 // kick the entire app down, no joy 
                 this.Close();
+                return;
             }
 
             bool success = await UpdateProfile();
@@ -2036,6 +2046,7 @@ namespace TouchScreenProfiles
             {
                 MessageBox.Show(g_failedToFindProfiles, g_msgCaption, MessageBoxButton.OK);
                 this.Close();
+                return;
             }
 
             bool success = await UpdateProfile();
@@ -2053,6 +2064,7 @@ namespace TouchScreenProfiles
             {
                 MessageBox.Show(g_failedToFindProfiles, g_msgCaption, MessageBoxButton.OK);
                 this.Close();
+                return;
             }
 
             bool success = await UpdateProfile();
@@ -2070,6 +2082,7 @@ namespace TouchScreenProfiles
             {
                 MessageBox.Show(g_failedToFindProfiles, g_msgCaption, MessageBoxButton.OK);
                 this.Close();
+                return;
             }
 
             bool success = await UpdateProfile();
@@ -2092,7 +2105,7 @@ namespace TouchScreenProfiles
             if (success)
             {
                 decode = System.Text.Encoding.UTF8.GetString(g_dataBuffer, 0, g_dataBuffer.Length);
-                if (string.IsNullOrEmpty(decode))
+                if (string.IsNullOrEmpty(decode.Trim('\0')))
                 {
                     // treat as if user data not present
                     return missingVersion;
@@ -2457,7 +2470,7 @@ namespace TouchScreenProfiles
             else
             {
                 // last object loaded, keep the image size
-                g_imageSize = g_profileUpdateBuffIndex + 1;
+                g_imageSize = g_profileUpdateBuffIndex;
             }
 
             return;
@@ -2888,12 +2901,14 @@ namespace TouchScreenProfiles
           try
           {
             ScanForDeviceCompletedEventArgs resultArgs = null;
-            rawHideDll.ScanForDeviceCompleted += (sender, args) => { resultArgs = args; };
+            EventHandler<ScanForDeviceCompletedEventArgs> onCompleted = (sender, args) => { resultArgs = args; };
+            rawHideDll.ScanForDeviceCompleted += onCompleted;
             rawHideDll.ScanForDevice(0);
             while (resultArgs == null)
             {
                 await Task.Delay(10);
             }
+            rawHideDll.ScanForDeviceCompleted -= onCompleted;
             
 
             if ((int)resultArgs.DeviceScanResult == 0) 
@@ -2919,13 +2934,15 @@ namespace TouchScreenProfiles
             try
             {
                 ReadMemoryCompletedEventArgs resultArgs = null;
-                rawHideDll.ReadMemoryCompleted += (sender, args) => { resultArgs = args; };
+                EventHandler<ReadMemoryCompletedEventArgs> onCompleted = (sender, args) => { resultArgs = args; };
+                rawHideDll.ReadMemoryCompleted += onCompleted;
                 rawHideDll.ReadMemory(ctrlAddress, numBytes);
                 
                 while (resultArgs == null)
                 {
                     await Task.Delay(10);
                 }
+                rawHideDll.ReadMemoryCompleted -= onCompleted;
 
                 // simple call status
                 if (resultArgs.OperationSucceeded == true)
@@ -2953,13 +2970,15 @@ namespace TouchScreenProfiles
             try
             {
                 WriteMemoryCompletedEventArgs resultArgs = null;
-                rawHideDll.WriteMemoryCompleted += (sender, args) => { resultArgs = args; };
-                rawHideDll.WriteMemory(writeAddress, writeData);
+                EventHandler<WriteMemoryCompletedEventArgs> onCompleted = (sender, args) => { resultArgs = args; };
+                rawHideDll.WriteMemoryCompleted += onCompleted;
+                rawHideDll.WriteMemory(writeAddress, writeData.Take(numBytes).ToArray());
                 
                 while (resultArgs == null)
                 {
                     await Task.Delay(10);
                 }
+                rawHideDll.WriteMemoryCompleted -= onCompleted;
 
                 // simple call status
                 if (resultArgs.OperationSucceeded == true)
@@ -2986,12 +3005,14 @@ namespace TouchScreenProfiles
             try
             { 
                 EnableMessagesCompletedEventArgs resultArgs = null;
-                rawHideDll.EnableMessagesCompleted += (sender, args) => { resultArgs = args; };
+                EventHandler<EnableMessagesCompletedEventArgs> onCompleted = (sender, args) => { resultArgs = args; };
+                rawHideDll.EnableMessagesCompleted += onCompleted;
                 rawHideDll.EnableMessages((int)g_T5Address, g_T5Size - 2, false);
                 while (resultArgs == null)
                 {
                    await Task.Delay(10);
                 }
+                rawHideDll.EnableMessagesCompleted -= onCompleted;
 
                  // should be method call success result
                 if (resultArgs.OperationSucceeded == true)
@@ -3059,7 +3080,7 @@ namespace TouchScreenProfiles
             }
             while ((nReply == 0xff) && (nTimeout != 0)); // message not in yet, wait 20ms 8x
 
-            if (nReply == 0x00 && (nTimeout != 0))
+            if (nReply == 0x00)
             {
                 return true;
             }
@@ -3094,7 +3115,7 @@ namespace TouchScreenProfiles
             }
             while ((nReply == 0xff) && (nTimeout != 0)); // message not in yet, wait 20ms 8x
 
-            if (nReply == 0x00 && (nTimeout != 0))
+            if (nReply == 0x00)
             {
                 return true;
             }
@@ -3211,7 +3232,7 @@ namespace TouchScreenProfiles
                     baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry32);
                 }
 
-                RegistryKey velvizaKey = baseKey.OpenSubKey(@"Software\Velviza Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                RegistryKey velvizaKey = baseKey.CreateSubKey(@"Software\Velviza Systems", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                 velvizaKey.DeleteSubKey("Touch" , false);
                 
@@ -3246,7 +3267,7 @@ namespace TouchScreenProfiles
             {
                 int tmpCnt = g_T6MsgCnt;
  
-                status = g_T6MsgStatus[tmpCnt];
+                status = g_T6MsgStatus[tmpCnt - 1];
                 
                 if (status != 0)
                     status = (byte)(status + 1);
