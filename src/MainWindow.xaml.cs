@@ -1988,10 +1988,10 @@ namespace TouchScreenProfiles
 
         private static Color GetColor(IntPtr pElementName)
         {
-            uint pPalettePreference = StarScreenColorsHelper.GetImmersiveUserColorSetPreference(false, false);
-            uint pImmersiveColorType = StarScreenColorsHelper.GetImmersiveColorTypeFromName(pElementName);
+            uint pPalettePreference = StartScreenColorsHelper.GetImmersiveUserColorSetPreference(false, false);
+            uint pImmersiveColorType = StartScreenColorsHelper.GetImmersiveColorTypeFromName(pElementName);
             Marshal.FreeCoTaskMem(pElementName);
-            uint theColor = StarScreenColorsHelper.GetImmersiveColorFromColorSetEx(pPalettePreference, pImmersiveColorType, false, 0);
+            uint theColor = StartScreenColorsHelper.GetImmersiveColorFromColorSetEx(pPalettePreference, pImmersiveColorType, false, 0);
 
             //    Returns the IColor in format 0xAABBGGRR
 

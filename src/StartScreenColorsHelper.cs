@@ -10,7 +10,7 @@ namespace TouchScreenProfiles
     }
 
     // uxtheme.dll exports for the user's accent colours, imported by ordinal
-    internal static class StarScreenColorsHelper
+    internal static class StartScreenColorsHelper
     {
         [DllImport("uxtheme.dll", EntryPoint = "#95")]
         internal static extern uint GetImmersiveColorFromColorSetEx(uint colorSet, uint colorType, bool ignoreHighContrast, uint highContrastCacheMode);
