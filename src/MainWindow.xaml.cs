@@ -497,7 +497,7 @@ namespace TouchScreenProfiles
         private string g_gloveFWbBaseCfgFileName = string.Format(@"M2TP-GLV-02.*.xcfg");
 
         private string g_fstUSMPMCPA2CfgFileName = string.Format(@"M3TP-FST-03.*.xcfg");
-        private string g_finUSMPMCPA2fgFileName = string.Format(@"M3TP-FIN-03.*.xcfg");
+        private string g_finUSMPMCPA2CfgFileName = string.Format(@"M3TP-FIN-03.*.xcfg");
         private string g_styUSMPMCPA2CfgFileName = string.Format(@"M3TP-STY-03.*.xcfg");
         private string g_wetUSMPMCPA2CfgFileName = string.Format(@"M3TP-WET-03.*.xcfg");
         private string g_gloveUSMPMCPA2CfgFileName = string.Format(@"M3TP-GLV-03.*.xcfg");
@@ -514,11 +514,11 @@ namespace TouchScreenProfiles
         private string g_wetUSMPMAVC1CfgFileName = string.Format(@"M3TP-WET-05.*.xcfg");
         private string g_gloveUSMPMAVC1CfgFileName = string.Format(@"M3TP-GLV-05.*.xcfg");
 
-        private string g_fstUSMPMAVD0CfgFileName = string.Format(@"M3TP-FST-06.*.xcfg");
-        private string g_finUSMPMAVD0CfgFileName = string.Format(@"M3TP-FIN-06.*.xcfg");
-        private string g_styUSMPMAVD0CfgFileName = string.Format(@"M3TP-STY-06.*.xcfg");
-        private string g_wetUSMPMAVD0CfgFileName = string.Format(@"M3TP-WET-06.*.xcfg");
-        private string g_gloveUSMPMAVD0CfgFileName = string.Format(@"M3TP-GLV-06.*.xcfg");
+        private string g_fstUSMPMAVG0CfgFileName = string.Format(@"M3TP-FST-06.*.xcfg");
+        private string g_finUSMPMAVG0CfgFileName = string.Format(@"M3TP-FIN-06.*.xcfg");
+        private string g_styUSMPMAVG0CfgFileName = string.Format(@"M3TP-STY-06.*.xcfg");
+        private string g_wetUSMPMAVG0CfgFileName = string.Format(@"M3TP-WET-06.*.xcfg");
+        private string g_gloveUSMPMAVG0CfgFileName = string.Format(@"M3TP-GLV-06.*.xcfg");
 
         // for general info parsing
         private string g_dw = string.Format(@"DW");
@@ -576,7 +576,7 @@ namespace TouchScreenProfiles
         private string g_SelfCapTuneParamsT110_5 = string.Format(@"[SPT_SELFCAPTUNINGPARAMS_T110 INSTANCE 5]");
 
         private string g_GenPowerCfgT7 = string.Format(@"[GEN_POWERCONFIG_T7 INSTANCE 0]");
-        private string g_GenAquisistionCfgT8 = string.Format(@"[GEN_ACQUISITIONCONFIG_T8 INSTANCE 0]");
+        private string g_GenAcquisitionCfgT8 = string.Format(@"[GEN_ACQUISITIONCONFIG_T8 INSTANCE 0]");
         private string g_KeyArrayT15 = string.Format(@"[TOUCH_KEYARRAY_T15 INSTANCE 0]");
         private string g_CommCfgT18 = string.Format(@"[SPT_COMMSCONFIG_T18 INSTANCE 0]");
         private string g_GPIOT19 = string.Format(@"[SPT_GPIOPWM_T19 INSTANCE 0]");
@@ -625,7 +625,7 @@ namespace TouchScreenProfiles
         private string g_TchEventTrigT79_1 = string.Format(@"[SPT_TOUCHEVENTTRIGGER_T79 INSTANCE 1]");
         private string g_TchEventTrigT79_2 = string.Format(@"[SPT_TOUCHEVENTTRIGGER_T79 INSTANCE 2]");
         private string g_RetransCompT80 = string.Format(@"[PROCI_RETRANSMISSIONCOMPENSATION_T80 INSTANCE 0]");
-        private string g_UnkownT92 = string.Format(@"[Unknown__T92 INSTANCE 0]");
+        private string g_UnknownT92 = string.Format(@"[Unknown__T92 INSTANCE 0]");
         private string g_TouchSequenceT93 = string.Format(@"[PROCI_TOUCHSEQUENCELOGGER_T93 INSTANCE 0]");
         private string g_PTCConfigT95 = string.Format(@"[SPT_PTCCONFIG_T95 INSTANCE 0]");
         private string g_PTCTuneParamsT96 = string.Format(@"[SPT_PTCTUNINGPARAMS_T96 INSTANCE 0]");
@@ -642,7 +642,7 @@ namespace TouchScreenProfiles
         private string g_SelfCapCfgT111_0 = string.Format(@"[SelfCapConfiguration_T111 INSTANCE 0]");
         private string g_SelfCapCfgT111_1 = string.Format(@"[SelfCapConfiguration_T111 INSTANCE 1]");
         private string g_SelfCapGripT112 = string.Format(@"[PROCI_SELFCAPGRIPSUPPRESSION_T112 INSTANCE 0]");
-        private string g_SelfCapMeasCfg113 = string.Format(@"[SPT_SELFCAPMEASURECONFIG_T113 INSTANCE 0]");
+        private string g_SelfCapMeasCfgT113 = string.Format(@"[SPT_SELFCAPMEASURECONFIG_T113 INSTANCE 0]");
 
         [DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
@@ -829,11 +829,11 @@ namespace TouchScreenProfiles
 
                 if (imagePath != null)
                 {
-                    var imagesource2 = new BitmapImage();
-                    imagesource2.BeginInit();
-                    imagesource2.UriSource = imagePath;
-                    imagesource2.EndInit();
-                    Logo1.Source = imagesource2;
+                    var logoImage = new BitmapImage();
+                    logoImage.BeginInit();
+                    logoImage.UriSource = imagePath;
+                    logoImage.EndInit();
+                    Logo1.Source = logoImage;
                     Logo1.UpdateLayout();
                 }
             }
@@ -1304,7 +1304,7 @@ namespace TouchScreenProfiles
                     g_fstConfigFileName = file.Name;
                 }
 
-                FileInfo[] fin_files = dirInfo.GetFiles(g_finUSMPMCPA2fgFileName);
+                FileInfo[] fin_files = dirInfo.GetFiles(g_finUSMPMCPA2CfgFileName);
                 foreach (FileInfo file in fin_files)
                 {
                     g_finConfigFileName = file.Name;
@@ -1394,31 +1394,31 @@ namespace TouchScreenProfiles
             }
             else if (g_manType == usmpMavG0)
             {
-                FileInfo[] fst_files = dirInfo.GetFiles(g_fstUSMPMAVD0CfgFileName);
+                FileInfo[] fst_files = dirInfo.GetFiles(g_fstUSMPMAVG0CfgFileName);
                 foreach (FileInfo file in fst_files)
                 {
                     g_fstConfigFileName = file.Name;
                 }
 
-                FileInfo[] fin_files = dirInfo.GetFiles(g_finUSMPMAVD0CfgFileName);
+                FileInfo[] fin_files = dirInfo.GetFiles(g_finUSMPMAVG0CfgFileName);
                 foreach (FileInfo file in fin_files)
                 {
                     g_finConfigFileName = file.Name;
                 }
 
-                FileInfo[] sty_files = dirInfo.GetFiles(g_styUSMPMAVD0CfgFileName);
+                FileInfo[] sty_files = dirInfo.GetFiles(g_styUSMPMAVG0CfgFileName);
                 foreach (FileInfo file in sty_files)
                 {
                     g_styConfigFileName = file.Name;
                 }
 
-                FileInfo[] wet_files = dirInfo.GetFiles(g_wetUSMPMAVD0CfgFileName);
+                FileInfo[] wet_files = dirInfo.GetFiles(g_wetUSMPMAVG0CfgFileName);
                 foreach (FileInfo file in wet_files)
                 {
                     g_wetConfigFileName = file.Name;
                 }
 
-                FileInfo[] glv_files = dirInfo.GetFiles(g_gloveUSMPMAVD0CfgFileName);
+                FileInfo[] glv_files = dirInfo.GetFiles(g_gloveUSMPMAVG0CfgFileName);
                 foreach (FileInfo file in glv_files)
                 {
                     g_gloveConfigFileName = file.Name;
@@ -2310,7 +2310,7 @@ namespace TouchScreenProfiles
                     GetObjectData();
                     g_bIsT100 = false;
                 }
-                else if (string.Equals(g_SelfCapMeasCfg113, g_currentStr))
+                else if (string.Equals(g_SelfCapMeasCfgT113, g_currentStr))
                 {
                     g_bMoreToLoad = false;
                     GetAddrSize();
@@ -2562,14 +2562,14 @@ namespace TouchScreenProfiles
                     // iterate thru all
                     for (ai = 0; ai < objectNumBytes; ai += g_objTblSize)
                     {
-                        byte hByte = g_dataBuffer[ai + 1];
-                        byte lByte = g_dataBuffer[ai + 2];
-                        byte[] addrArray = { hByte, lByte };
-                        byte instances = g_dataBuffer[ai + 5];
-                        byte numReportIDs = g_dataBuffer[ai + 4];
-                        numReportIDs += 1;
+                        byte lByte = g_dataBuffer[ai + 1];
+                        byte hByte = g_dataBuffer[ai + 2];
+                        byte[] addrArray = { lByte, hByte };
+                        byte numReportIDs = g_dataBuffer[ai + 5];
+                        byte instances = g_dataBuffer[ai + 4];
+                        instances += 1;
 
-                        if (0 != instances)
+                        if (0 != numReportIDs)
                         {
                             minReportID = reportID;
                             reportID += (byte)(instances * numReportIDs);
@@ -3215,10 +3215,10 @@ namespace TouchScreenProfiles
         private async Task OnCmdIDInfo(object sender, RoutedEventArgs e)
         {
             
-            string string1 = g_pelneroVerStr.Remove (0, 10);
-            string string2 = string1.Remove (2, 4);
-            string string3 = g_pelneroVerStr.Remove (0, 13);
-            string cmdLineString = g_profileType + " " +  string2 + " " + string3;
+            string verNumbers = g_pelneroVerStr.Remove (0, 10);
+            string manTypeNumber = verNumbers.Remove (2, 4);
+            string profileVerNumber = g_pelneroVerStr.Remove (0, 13);
+            string idInfo = g_profileType + " " +  manTypeNumber + " " + profileVerNumber;
             
             RegistryKey baseKey;
             try
@@ -3239,7 +3239,7 @@ namespace TouchScreenProfiles
                 RegistryKey newTouchKey = velvizaKey.CreateSubKey("Touch");
             
                 // subsequent writes to these props should change the UI
-                newTouchKey.SetValue("IDInfo", cmdLineString);
+                newTouchKey.SetValue("IDInfo", idInfo);
                 
                 newTouchKey.Close();
                 
