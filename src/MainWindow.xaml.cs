@@ -1759,7 +1759,7 @@ namespace TouchScreenProfiles
             }
             if (!g_cmdLineSilent)
             {
-                string updateText = g_fstConfigFileName.Insert(9, "v").Remove(16, 5);
+                string updateText = g_fstConfigFileName.Insert(pelneroVerOffset, "v").Remove(16, 5);
                 HeaderText.Text = updateText;
                 HeaderText.Foreground = new SolidColorBrush(g_accentColor);
                 Button1.IsEnabled = true;
@@ -1800,7 +1800,7 @@ namespace TouchScreenProfiles
 
             if (!g_cmdLineSilent)
             {
-                string updateText = g_finConfigFileName.Insert(9, "v").Remove(16, 5);
+                string updateText = g_finConfigFileName.Insert(pelneroVerOffset, "v").Remove(16, 5);
                 HeaderText.Text = updateText;
                 HeaderText.Foreground = new SolidColorBrush(g_accentColor);
                 Button2.IsEnabled = true;
@@ -1840,7 +1840,7 @@ namespace TouchScreenProfiles
 
             if (!g_cmdLineSilent)
             {
-                string updateText = g_styConfigFileName.Insert(9, "v").Remove(16, 5);
+                string updateText = g_styConfigFileName.Insert(pelneroVerOffset, "v").Remove(16, 5);
                 HeaderText.Text = updateText;
                 HeaderText.Foreground = new SolidColorBrush(g_accentColor);
                 Button3.IsEnabled = true;
@@ -1879,7 +1879,7 @@ namespace TouchScreenProfiles
             }
             if (!g_cmdLineSilent)
             {
-                string updateText = g_wetConfigFileName.Insert(9, "v").Remove(16, 5);
+                string updateText = g_wetConfigFileName.Insert(pelneroVerOffset, "v").Remove(16, 5);
                 HeaderText.Text = updateText;
                 HeaderText.Foreground = new SolidColorBrush(g_accentColor);
                 Button4.IsEnabled = true;
@@ -1922,7 +1922,7 @@ namespace TouchScreenProfiles
             }
             if (!g_cmdLineSilent)
             {
-                string updateText = g_gloveConfigFileName.Insert(9, "v").Remove(16, 5);
+                string updateText = g_gloveConfigFileName.Insert(pelneroVerOffset, "v").Remove(16, 5);
                 HeaderText.Text = updateText;
                 HeaderText.Foreground = new SolidColorBrush(g_accentColor);
                 Button5.IsEnabled = true;
@@ -2119,10 +2119,10 @@ namespace TouchScreenProfiles
                     // Velviza PN usage 
                     // Dawar PNs are either original or manA or manB style and specific profiles per profile type : FST, FIN, STY
                     // check to see if Mesa2Opt EFIG PN && version number match within file name
-                    g_dawarVerStr = decode.Substring(0, 7);
-                    g_pelneroVerStr = decode.Substring(20, 15).Insert(9, g_v);
-                    g_pelneroProfileFileName = decode.Substring(20, 15).Insert(15, g_xcfg);
-                    g_profileType = g_pelneroVerStr.Remove(0, 5).Remove(3, 8);
+                    g_dawarVerStr = decode.Substring(0, dawarVerOffset);
+                    g_pelneroVerStr = decode.Substring(20, 15).Insert(pelneroVerOffset, g_v);
+                    g_pelneroProfileFileName = decode.Substring(20, 15).Insert(pelneroFileNameOffset, g_xcfg);
+                    g_profileType = g_pelneroVerStr.Remove(0, pelneroTypeOffset).Remove(3, pelneroTypeEndClean);
 
                     prePart = decode.Substring(0, 7);
                     if (string.Equals(prePart, g_DW01812))
@@ -2139,10 +2139,10 @@ namespace TouchScreenProfiles
                     // Four lines carry the dawar version string forward to the new order version string
                     // using hard coded char offsets
                     // 
-                    g_dawarVerStr = decode.Substring(0, 11);
-                    g_pelneroVerStr = decode.Substring(20, 15).Insert(9, g_v);
-                    g_pelneroProfileFileName = decode.Substring(20, 15).Insert(15, g_xcfg);
-                    g_profileType = g_pelneroVerStr.Remove(0, 5).Remove(3, 8);
+                    g_dawarVerStr = decode.Substring(0, pelneroNewVerOffset);
+                    g_pelneroVerStr = decode.Substring(20, 15).Insert(pelneroVerOffset, g_v);
+                    g_pelneroProfileFileName = decode.Substring(20, 15).Insert(pelneroFileNameOffset, g_xcfg);
+                    g_profileType = g_pelneroVerStr.Remove(0, pelneroTypeOffset).Remove(3, pelneroTypeEndClean);
 
                     prePart = decode.Substring(0, 7);
                     if (string.Equals(prePart, g_FW00532))
@@ -2166,10 +2166,10 @@ namespace TouchScreenProfiles
                     {
                         int USMPNewVerOffset = 29;
                         decode = decode.Substring(0, USMPNewVerOffset);
-                        g_dawarVerStr = decode.Remove(19);
-                        g_pelneroVerStr = decode.Remove(0, 20).Insert(1, "3TP-").Insert(8, "-").Insert(11, g_period).Insert(9, g_v);
-                        g_pelneroProfileFileName = decode.Remove(0, 20).Insert(1, "3TP-").Insert(8, "-").Insert(11, g_period).Insert(15, g_xcfg);
-                        g_profileType = g_pelneroVerStr.Remove(0, 5).Remove(3, 8);
+                        g_dawarVerStr = decode.Remove(pelneroUSMICROShortVerOffset);
+                        g_pelneroVerStr = decode.Remove(0, 20).Insert(1, "3TP-").Insert(8, "-").Insert(11, g_period).Insert(pelneroVerOffset, g_v);
+                        g_pelneroProfileFileName = decode.Remove(0, 20).Insert(1, "3TP-").Insert(8, "-").Insert(11, g_period).Insert(pelneroFileNameOffset, g_xcfg);
+                        g_profileType = g_pelneroVerStr.Remove(0, pelneroTypeOffset).Remove(3, pelneroTypeEndClean);
 
                         prePart = decode.Substring(0, 18);
                         if (string.Equals(prePart, g_USMICROMCPShortA2))
@@ -2195,11 +2195,11 @@ namespace TouchScreenProfiles
                     }
                     else
                     {
-                        decode = decode.Substring(0, 38);
-                        g_dawarVerStr = decode.Remove(22);
-                        g_pelneroVerStr = decode.Remove(0, 23).Insert(9, g_v);
-                        g_pelneroProfileFileName = decode.Remove(0, 23).Insert(15, g_xcfg);
-                        g_profileType = g_pelneroVerStr.Remove(0, 5).Remove(3, 8);
+                        decode = decode.Substring(0, offset_M);
+                        g_dawarVerStr = decode.Remove(pelneroUSMICROVerOffset);
+                        g_pelneroVerStr = decode.Remove(0, 23).Insert(pelneroVerOffset, g_v);
+                        g_pelneroProfileFileName = decode.Remove(0, 23).Insert(pelneroFileNameOffset, g_xcfg);
+                        g_profileType = g_pelneroVerStr.Remove(0, pelneroTypeOffset).Remove(3, pelneroTypeEndClean);
                         prePart = decode.Substring(0, 21);
                         if (string.Equals(prePart, g_USMICROMCPA2))
                         {
@@ -2345,10 +2345,10 @@ namespace TouchScreenProfiles
             g_strCount++;
             g_currentStr = g_profileContents[g_strCount];
             // check for objSize tag
-            if (string.Equals("OBJECT_SIZE=", g_currentStr.Substring(0, XHICLIP)))
+            if (string.Equals("OBJECT_SIZE=", g_currentStr.Substring(0, 12)))
             {
                 // if so, tag. trim the tag off and we have the raw obj_size
-                g_currentStr = g_currentStr.Substring(XHICLIP);
+                g_currentStr = g_currentStr.Substring(12);
                 g_objectSize = int.Parse(g_currentStr);
             }
         }
@@ -2399,7 +2399,7 @@ namespace TouchScreenProfiles
                                if(0 <= theDecimal)
                                   configVal = (byte)(theDecimal);
                                else
-                                  configVal = (byte)((new decimal(0xFF) + theDecimal) + Decimal.One);
+                                  configVal = (byte)(0x100 + theDecimal);
                             }
                             else
                             {
@@ -2484,8 +2484,7 @@ namespace TouchScreenProfiles
 
             if (!g_bMsgsEnabled)
             {
-                bool success = await enableMessagesCtrl();
-                result = success;
+                result = await enableMessagesCtrl();
                 if( !result)
                 {
                     MessageBox.Show(g_errorFromDll, g_msgCaption, MessageBoxButton.OK);
@@ -2499,24 +2498,21 @@ namespace TouchScreenProfiles
             if (result)
             {
                 // write memory
-                bool success2 = await writeMxtCtrl(g_imageBaseAddr, g_profileUpdateBuff, g_imageSize);
-                result = success2;
+                result = await writeMxtCtrl(g_imageBaseAddr, g_profileUpdateBuff, g_imageSize);
                 if (!result)
                 {
                     MessageBox.Show(g_errorFromDll, g_msgCaption, MessageBoxButton.OK);
                 }
                 else
                 {
-                   bool success3 = await nvramPrgCtrl();
-                   result = success3;
+                   result = await nvramPrgCtrl();
                    if (!result)
                    {
                        MessageBox.Show(g_errorFromDll, g_msgCaption, MessageBoxButton.OK);
                    }
                    else
                    {
-                       bool success4 = await touchCalibrate();
-                       result = success4;
+                       result = await touchCalibrate();
                        if (!result)
                        {
                           MessageBox.Show(g_errorFromDll, g_msgCaption, MessageBoxButton.OK);
@@ -2552,7 +2548,7 @@ namespace TouchScreenProfiles
             bool success = await readMxtCtrl(g_ObjNumAddr, g_oneCount);
             if (success)
             {
-                objectNum = (int)g_dataBuffer[0];
+                objectNum = g_dataBuffer[0];
                 // readtable is 6 bytes   *numCtrlObjects
                 objectNumBytes = objectNum * g_objTblSize;
                 bool success2 = await readMxtCtrl(g_objBaseAddr, objectNumBytes);
@@ -3007,7 +3003,7 @@ namespace TouchScreenProfiles
                 EnableMessagesCompletedEventArgs resultArgs = null;
                 EventHandler<EnableMessagesCompletedEventArgs> onCompleted = (sender, args) => { resultArgs = args; };
                 rawHideDll.EnableMessagesCompleted += onCompleted;
-                rawHideDll.EnableMessages((int)g_T5Address, g_T5Size - 2, false);
+                rawHideDll.EnableMessages(g_T5Address, g_T5Size - 2, false);
                 while (resultArgs == null)
                 {
                    await Task.Delay(10);
@@ -3059,7 +3055,7 @@ namespace TouchScreenProfiles
             //
             g_T6Data[0] = CalibrateCmd;
 
-            bool success = await writeMxtCtrl(g_T6Address + (UInt16)CalibrateOffset, g_T6Data, g_oneCount);
+            bool success = await writeMxtCtrl(g_T6Address + CalibrateOffset, g_T6Data, g_oneCount);
             
             if (!success)
             {
@@ -3097,7 +3093,7 @@ namespace TouchScreenProfiles
             g_T6Data[0] = NVRAMPrgCmd;
             await Task.Delay(20);
             byte nReply = 0x00;
-            bool success = await writeMxtCtrl(g_T6Address + (UInt16)BackupNVRAMOffset, g_T6Data, g_oneCount);
+            bool success = await writeMxtCtrl(g_T6Address + BackupNVRAMOffset, g_T6Data, g_oneCount);
             if (!success)
             {
                 MessageBox.Show("nvramPrgCtrl", "Profile NVRAM Backup failed", MessageBoxButton.OK);
